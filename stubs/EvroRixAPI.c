@@ -79,10 +79,15 @@ static int isImage(Engine *engine, int index)
     return index >= 0 && index < engine->imageCount;
 }
 
+/* A tracked slot that an `object` line of the settings file fills. */
+static int isFromFile(Engine *engine, int controller)
+{
+    return isTracked(engine, controller) && controller < engine->fileObjects;
+}
+
 static int isVisible(Engine *engine, int controller)
 {
-    return isTracked(engine, controller) && controller < engine->fileObjects &&
-           engine->objects[controller].longAxis >= engine->minObjectSize;
+    return isFromFile(engine, controller) && engine->objects[controller].longAxis >= engine->minObjectSize;
 }
 
 static void freeImages(Engine *engine)
@@ -183,7 +188,7 @@ unsigned char CTGetControllerPointer(void *handle, int controller, unsigned char
 {
     Engine *engine = handle;
     TrackedObject none = {0};
-    int fromFile = isTracked(engine, controller) && controller < engine->fileObjects;
+    int fromFile = isFromFile(engine, controller);
     TrackedObject *o = fromFile ? &engine->objects[controller] : &none;
     *active = fromFile;
     *visible = isVisible(engine, controller);
@@ -222,7 +227,7 @@ unsigned char CTEnableOpticalFlow(void *handle, unsigned char enable)
 unsigned char CTGetControllerOpticalFlow(void *handle, int controller, float *px, float *py, float *rotation)
 {
     Engine *engine = handle;
-    int known = engine->opticalFlow && isTracked(engine, controller) && controller < engine->fileObjects;
+    int known = engine->opticalFlow && isFromFile(engine, controller);
     *px = known ? engine->objects[controller].px : 0;
     *py = known ? engine->objects[controller].py : 0;
     *rotation = known ? engine->objects[controller].rotation : 0;
