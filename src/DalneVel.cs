@@ -330,9 +330,9 @@ namespace DalneVel
                     throw new System.Exception(errMessage);
 
                 UInt32 Color;
-                // The native success byte is ignored here, so a failed read still returns a
-                // colour.
-                EvroRixAPI.CTGetControllerColor(EvroRixAPI.m_instance.m_handle, ControllerNumber, out Color);
+                // A failed read throws, as in the object indexer.
+                if (EvroRixAPI.CTGetControllerColor(EvroRixAPI.m_instance.m_handle, ControllerNumber, out Color) != 1)
+                    throw new System.Exception(errMessage);
                 // Alpha is forced opaque for the same reason as in the object indexer, because the
                 // native colour carries no alpha.
                 Color |= 0xFF000000;
@@ -427,9 +427,10 @@ namespace DalneVel
             EvroRixEventArgs args = new EvroRixEventArgs(eventType, EventNumber, EventParameter);
             // Handlers are invoked on whatever thread the native engine calls back on, so
             // subscribers must marshal to the UI thread themselves.
-            if (evroRixEventHandlers != null)
+            EvroRixEventHandler handlers = evroRixEventHandlers;
+            if (handlers != null)
             {
-                evroRixEventHandlers(this, args);
+                handlers(this, args);
             }
             // The return value goes back to the native caller, which always receives 0 whatever
             // the handlers do.
@@ -501,12 +502,15 @@ namespace DalneVel
         public EvroRixErrorCodes ConnectToEvroRix(string FileName)
         {
             // The native call writes the handle even when it reports an error, and
-            // IsCamSpaceActive looks only at whether the handle is nonzero.
+            // IsCamSpaceActive looks only at whether the handle is nonzero, so it is reset here.
             EvroRixErrorCodes result = (EvroRixErrorCodes)CTOpenHandleAndLoad(FileName, out m_handle);
             // On failure no event callback is registered, so EvroRixEvent is never raised for that
             // connection.
             if (result != EvroRixErrorCodes.EVRORIX_OK)
+            {
+                m_handle = (System.IntPtr)0;
                 return result;
+            }
             
             // The delegate must be stored before it is passed to native code; a delegate held only
             // by a local would be collected while the engine still calls it.

@@ -126,6 +126,9 @@ uint32_t CTOpenHandleAndLoad(const uint16_t *fileName, void **handle)
     if (!file)
         return 1;
     Engine *engine = calloc(1, sizeof(Engine));
+    /* As the wrapper says of the engine, the handle is written even when loading then fails;
+     * after a failure it is no longer valid. */
+    *handle = engine;
     engine->opacity = 100;
     char line[512];
     while (fgets(line, sizeof line, file)) {
@@ -152,7 +155,6 @@ uint32_t CTOpenHandleAndLoad(const uint16_t *fileName, void **handle)
     }
     engine->tracked = engine->fileObjects;
     engine->frame = calloc((size_t)engine->width * engine->height, sizeof(uint32_t));
-    *handle = engine;
     return 0;
 }
 

@@ -132,6 +132,7 @@ public class EvroRixAPITests : IDisposable
         Assert.False(Api.Tracking.SetMinObjectSize(-1));
 
         Assert.Equal(Color.FromArgb(255, 0x00, 0x80, 0xFF), Api.Tracking.GetControllerColor(1));
+        Assert.Throws<Exception>(() => Api.Tracking.GetControllerColor(3));
         Api.Tracking.EnableTrackingSound(true);
     }
 
