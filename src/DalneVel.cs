@@ -88,7 +88,7 @@ namespace DalneVel
                 {
                     // A new TrackedObject is built on each indexer read, so it is a snapshot;
                     // holding it does not track later frames.
-                    TrackedObject object1 = new TrackedObject();
+                    TrackedObject trackedObject = new TrackedObject();
 
                     if (!EvroRixAPI.m_instance.IsCamSpaceActive)
                         throw new System.Exception(errMessage);
@@ -99,15 +99,15 @@ namespace DalneVel
                     if (EvroRixAPI.CTGetControllerPointer
                         (EvroRixAPI.m_instance.m_handle,
                          index,
-                         out object1.Active,
-                         out object1.Visible,
-                         out object1.X,
-                         out object1.Y,
-                         out object1.Z,
-                         out object1.Angle,
-                         out object1.LongAxis,
-                         out object1.ShortAxis,
-                         out object1.Quality,
+                         out trackedObject.Active,
+                         out trackedObject.Visible,
+                         out trackedObject.X,
+                         out trackedObject.Y,
+                         out trackedObject.Z,
+                         out trackedObject.Angle,
+                         out trackedObject.LongAxis,
+                         out trackedObject.ShortAxis,
+                         out trackedObject.Quality,
                          out color) != 1)
                         throw new System.Exception(errMessage);
                     // The engine reports the colour without an alpha byte, so alpha is forced to
@@ -115,8 +115,8 @@ namespace DalneVel
                     color |= 0xFF000000;
                     // The cast to int keeps the bit pattern, so the negative value from the set
                     // top bit is expected and yields an opaque colour.
-                    object1.OverlayColor = System.Drawing.Color.FromArgb((int)color);
-                    return object1;
+                    trackedObject.OverlayColor = System.Drawing.Color.FromArgb((int)color);
+                    return trackedObject;
                 }
             }
 
@@ -329,14 +329,14 @@ namespace DalneVel
                 if (!EvroRixAPI.m_instance.IsCamSpaceActive)
                     throw new System.Exception(errMessage);
 
-                UInt32 Color;
+                UInt32 color;
                 // A failed read throws, as in the object indexer.
-                if (EvroRixAPI.CTGetControllerColor(EvroRixAPI.m_instance.m_handle, ControllerNumber, out Color) != 1)
+                if (EvroRixAPI.CTGetControllerColor(EvroRixAPI.m_instance.m_handle, ControllerNumber, out color) != 1)
                     throw new System.Exception(errMessage);
                 // Alpha is forced opaque for the same reason as in the object indexer, because the
                 // native colour carries no alpha.
-                Color |= 0xFF000000;
-                return System.Drawing.Color.FromArgb((int)Color);
+                color |= 0xFF000000;
+                return System.Drawing.Color.FromArgb((int)color);
             }
 
             public bool SetMinObjectSize(float size)
