@@ -305,7 +305,7 @@ namespace DalneVel
                 if (!EvroRixAPI.m_instance.IsCamSpaceActive)
                     throw new System.Exception(errMessage);
 
-                return EvroRixAPI.CTGetControllerPointer((IntPtr)EvroRixAPI.m_instance.m_handle, (int)ControllerNumber, out Active, out Visible, out X, out Y, out Z, out Angle, out LongAxis, out ShortAxis, out Quality, out AreaColor) == 1;
+                return EvroRixAPI.CTGetControllerPointer(EvroRixAPI.m_instance.m_handle, ControllerNumber, out Active, out Visible, out X, out Y, out Z, out Angle, out LongAxis, out ShortAxis, out Quality, out AreaColor) == 1;
             }
 
             public bool GetControllerOpticalFlow(int ControllerNumber, out float px, out float py, out float rotation)
@@ -423,7 +423,7 @@ namespace DalneVel
             // The event code is used as a position in the enum's value list, not cast directly;
             // this matches only while the members stay 0, 1, 2 in order, and a code outside that
             // range throws.
-            EvroRixEventTypes eventType = (EvroRixEventTypes)Enum.GetValues(typeof(EvroRixEventTypes)).GetValue(System.Convert.ToInt32(EventType));
+            EvroRixEventTypes eventType = (EvroRixEventTypes)Enum.GetValues(typeof(EvroRixEventTypes)).GetValue(EventType);
             EvroRixEventArgs args = new EvroRixEventArgs(eventType, EventNumber, EventParameter);
             // Handlers are invoked on whatever thread the native engine calls back on, so
             // subscribers must marshal to the UI thread themselves.
@@ -437,7 +437,7 @@ namespace DalneVel
             return 0;
         }
         
-        private IntPtr m_handle = (IntPtr)0;
+        private IntPtr m_handle = IntPtr.Zero;
 
         // The constructor is private to use the singleton pattern
         // and avoid multiple instances of this class.
@@ -445,7 +445,7 @@ namespace DalneVel
         {
             // The handle is zero until ConnectToEvroRix succeeds, which keeps every call guarded
             // until then.
-            m_handle = (System.IntPtr)0;
+            m_handle = IntPtr.Zero;
             OSD = new OsdClass(this);
             Image = new ImageClass(this);
             Tracking = new TrackingClass(this);
@@ -457,7 +457,7 @@ namespace DalneVel
         /// </summary>
         ~EvroRixAPI()
         {
-            if (m_handle != (System.IntPtr)0)
+            if (m_handle != IntPtr.Zero)
                 CloseHandle(false);
         }
 
@@ -467,7 +467,7 @@ namespace DalneVel
         /// </summary>
         public bool IsCamSpaceActive
         {
-            get { return m_handle != (System.IntPtr)0; }
+            get { return m_handle != IntPtr.Zero; }
         }
 
         public void CloseHandle(bool shutdownServer)
@@ -475,7 +475,7 @@ namespace DalneVel
             // The handle is passed on even when it is already zero; afterwards every wrapper call
             // throws until ConnectToEvroRix succeeds again.
             CTCloseHandle(m_handle, shutdownServer);
-            m_handle = (System.IntPtr)0;
+            m_handle = IntPtr.Zero;
         }
         
         public static EvroRixAPI Instance
@@ -508,7 +508,7 @@ namespace DalneVel
             // connection.
             if (result != EvroRixErrorCodes.EVRORIX_OK)
             {
-                m_handle = (System.IntPtr)0;
+                m_handle = IntPtr.Zero;
                 return result;
             }
             
