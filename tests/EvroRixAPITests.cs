@@ -35,7 +35,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J1_ConnectsAsksStateAndDisconnects()
+    public void ConnectsAsksStateAndDisconnects()
     {
         Assert.Equal(EvroRixErrorCodes.EVRORIX_ERROR, Api.ConnectToEvroRix(Path.Combine(Path.GetTempPath(), "no-such.settings")));
         Assert.False(Api.IsCamSpaceActive);
@@ -53,7 +53,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J2_RefusesCallsWhileNotConnected()
+    public void RefusesCallsWhileNotConnected()
     {
         Connect(Camera, Orange);
         Api.CloseHandle(true);
@@ -72,7 +72,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J3_RaisesTheEnginesEvents()
+    public void RaisesTheEnginesEvents()
     {
         var seen = new List<string>();
         EvroRixEventHandler handler = (sender, e) =>
@@ -93,7 +93,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J4_ReadsTrackedObjects()
+    public void ReadsTrackedObjects()
     {
         Connect(Camera, Orange, Blue);
         Assert.Equal(2, Api.Tracking.ObjectList.Count);
@@ -116,7 +116,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J5_ChangesTrackingSettings()
+    public void ChangesTrackingSettings()
     {
         Connect(Camera, Orange, Blue);
         Api.Tracking.SetNumberOfObjects(3);
@@ -137,7 +137,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J6_GivesOpticalFlowOnlyWhileEnabled()
+    public void GivesOpticalFlowOnlyWhileEnabled()
     {
         Connect(Camera, Orange);
         float px, py, rotation;
@@ -148,7 +148,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J7_SetsLockingAreaAndZAxisMeterForTrackedControllers()
+    public void SetsLockingAreaAndZAxisMeterForTrackedControllers()
     {
         Connect(Camera, Orange);
         Assert.Equal(0, Api.Image.LoadImageBuffer(new uint[4], 2, 2));
@@ -159,7 +159,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J8_SetsTheOnScreenDisplay()
+    public void SetsTheOnScreenDisplay()
     {
         Connect(Camera, Orange);
         Assert.True(Api.OSD.SetOpacity(50));
@@ -173,7 +173,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J9_LoadsImagesAndOverlays()
+    public void LoadsImagesAndOverlays()
     {
         Connect(Camera, Orange);
         Assert.Equal(0, Api.Image.LoadImageFile(Write("an image")));
@@ -190,7 +190,7 @@ public class EvroRixAPITests : IDisposable
     }
 
     [Fact]
-    public void J10_GrabsAnUprightCameraFrame()
+    public void GrabsAnUprightCameraFrame()
     {
         Connect(Camera, Orange, Blue);
         uint width, height;
